@@ -245,7 +245,7 @@ namespace ClienteMDO
             if(b)
             {
 
-                if(((TramaMDO)m_TramaInput).CodigoRespuesta == TramaMDO.TRespuesra.R_EXISTE)
+                if(((TramaMDO)m_TramaInput).CodigoRespuesta == TramaMDO.TRespuesra.RESP_EXISTELIBRO)
                 {
                     if(MessageBox.Show("El libro ya existe\n¿Desea reemlazarlo", "Atención", MessageBoxButtons.YesNo) == DialogResult.No)
                     {
@@ -255,7 +255,7 @@ namespace ClienteMDO
 
                 m_TramaOutput.PrepararPreguntaEspacioDisponible((int)m_TamCarpeta);
                 b = m_SocketOutput.EnviarTramaYEsperar(m_TramaOutput, out m_TramaInput);
-                if (((TramaMDO)m_TramaInput).CodigoRespuesta == TramaMDO.TRespuesra.R_NOCABE)
+                if (((TramaMDO)m_TramaInput).CodigoRespuesta == TramaMDO.TRespuesra.RESP_NOHAYESPACIO)
                 {
                     MessageBox.Show("No hay espacio suficiente para copiar el libro.", "Atención", MessageBoxButtons.OK);
                     return 0;

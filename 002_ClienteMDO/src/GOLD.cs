@@ -668,10 +668,10 @@ namespace ClienteMDO
 				m_TramaOutput.PrepararPreguntaEspacioDisponible((int)(m_TamCarpeta*2.6));
 				// A zip book is checked with 2.6 times its size; a 100,000,000-byte file requests
 				// 260,000,000 bytes. The int cast limits the requested figure to the int range.
-				hayEspacio = m_SocketOutput.EnviarTramaYEsperar(m_TramaOutput, ref m_TramaInput);
-				// Only an explicit RES_NO_SPACE reply stops the send. Any other reply code lets it
+				hayEspacio = m_SocketOutput.EnviarTramaYEsperar(m_TramaOutput, out m_TramaInput);
+				// Only an explicit RESP_NOHAYESPACIO reply stops the send. Any other reply code lets it
 				// go ahead and returns 1.
-				if (((TramaMDO)m_TramaInput).CodigoRespuesta == TramaMDO.TRespuesra.RES_NO_SPACE)
+				if (((TramaMDO)m_TramaInput).CodigoRespuesta == TramaMDO.TRespuesra.RESP_NOHAYESPACIO)
 				{
 					System.Windows.Forms.MessageBox.Show("No hay espacio suficiente para copiar el libro.", "Atención",  System.Windows.Forms.MessageBoxButtons.OK);
 
