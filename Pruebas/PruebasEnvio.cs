@@ -129,6 +129,7 @@ namespace Pruebas
             Ayuda.Esperar(() => recibida == TramaMDO.TIdTrama.TituloDelLibro);
 
             cliente.SocketActivo = false;
+            Ayuda.Esperar(() => !servidor.Conectado);
             servidor.SocketActivo = false;
         }
     }

@@ -202,10 +202,11 @@ namespace Comunicaciones
         {
             // Terminado must be set before closing sockets so pending callbacks that check the
             // state return early, and the Set wakes a worker blocked in WaitOne so the loop can
-            // exit.
+            // exit. The notification goes first: a worker that sees Terminado ends, and a report
+            // after that throws.
+            Notificar (TNotificaciones.Terminado);
             m_EstadoActual = TEstado.Terminado;
             CerrarSockets(Mask_SocketsAll);
-            Notificar (TNotificaciones.Terminado);
             m_WaitForEvent.Set();
 
         }
