@@ -9,19 +9,18 @@ namespace Pruebas
 {
     public class PruebasEnvio
     {
-        // Como Form1: el libro sale de la biblioteca, se prepara y el socket lo envía
+        // Como Form1: el libro sale de la biblioteca, se prepara y DlgProgreso lo envía hasta cerrarse
         static string Enviar(Envio envio, string tarjeta, string opciones)
         {
             Process reproductor = Ayuda.Reproductor(tarjeta, opciones);
             SocketMDO socket = new SocketMDO();
-            bool completado = false;
-            socket.OnEnvioCompletado += s => completado = true;
             socket.SocketActivo = true;
             Ayuda.Esperar(() => socket.Conectado);
 
             Assert.Equal(1, envio.PrepararEnvio(socket));
-            socket.Enviar(envio);
-            Ayuda.Esperar(() => completado);
+            DlgProgreso dialogo = new DlgProgreso(envio, socket);
+            dialogo.Show();
+            Ayuda.Esperar(() => dialogo.IsDisposed);
 
             string salida = "", linea;
             do
@@ -37,7 +36,7 @@ namespace Pruebas
             return salida;
         }
 
-        static object Libro<T>()
+        static T Libro<T>()
         {
             Biblioteca biblioteca = new Biblioteca();
             biblioteca.BuscarLibros(Ayuda.Datos("Biblioteca"));
@@ -52,7 +51,7 @@ namespace Pruebas
         [Fact]
         public void UnLibroDaisyLlegaEnteroBajoSuNombreCodificado()
         {
-            FicheroNavegacion libro = (FicheroNavegacion)Libro<FicheroNavegacion>();
+            FicheroNavegacion libro = Libro<FicheroNavegacion>();
             string tarjeta = Ayuda.CarpetaTemporal();
 
             string salida = Enviar(new EnvioLibroDaisy(libro), tarjeta, "");
@@ -70,7 +69,7 @@ namespace Pruebas
         [Fact]
         public void UnLibroZipLlegaEnteroPidiendoEspacioPorSuTamanioYMedio()
         {
-            FileInfo zip = (FileInfo)Libro<FileInfo>();
+            FileInfo zip = Libro<FileInfo>();
             string tarjeta = Ayuda.CarpetaTemporal();
 
             string salida = Enviar(new EnvioLibroZip(zip), tarjeta, "");
@@ -84,7 +83,7 @@ namespace Pruebas
         public void UnEnvioCanceladoTerminaConLaTramaDeCancelacion()
         {
             string tarjeta = Ayuda.CarpetaTemporal();
-            EnvioLibroDaisy envio = new EnvioLibroDaisy((FicheroNavegacion)Libro<FicheroNavegacion>());
+            EnvioLibroDaisy envio = new EnvioLibroDaisy(Libro<FicheroNavegacion>());
             envio.EnvioCancelado = true;
 
             string salida = Enviar(envio, tarjeta, "");
@@ -106,6 +105,8 @@ namespace Pruebas
             Assert.Contains("EnvioCancelado", salida);
             Assert.DoesNotContain("EnvioCompletado", salida);
             Assert.True(new FileInfo(Path.Combine(tarjeta, "grande.zip")).Length < 50000000);
+            Directory.Delete(tarjeta, true);
+            Directory.Delete(Path.GetDirectoryName(zip), true);
         }
 
         [Fact]
