@@ -67,7 +67,7 @@ namespace Pruebas
         }
 
         [Fact]
-        public void UnLibroZipLlegaEnteroPidiendoEspacioPorSuTamanioYMedio()
+        public void UnLibroZipLlegaEnteroPidiendoDosComaSeisVecesSuTamanio()
         {
             FileInfo zip = Libro<FileInfo>();
             string tarjeta = Ayuda.CarpetaTemporal();
