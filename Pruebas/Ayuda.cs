@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
+using Comunicaciones;
 using Xunit;
 
 // Las pruebas con SocketMDO usan puertos fijos: una cada vez
@@ -34,6 +35,17 @@ namespace Pruebas
                 Application.DoEvents();
                 Thread.Sleep(10);
             }
+        }
+
+        // Un SocketMDO en modo servidor que ya espera la conexión del reproductor
+        public static SocketMDO Servidor()
+        {
+            SocketMDO socket = new SocketMDO();
+            bool esperando = false;
+            socket.OnEsperandoConexion += s => esperando = true;
+            socket.SocketActivo = true;
+            Esperar(() => esperando);
+            return socket;
         }
 
         // El reproductor de stubs/ como otro proceso: su salida dice qué tramas recibió

@@ -1,3 +1,4 @@
+using System.IO;
 using Comunicaciones;
 using Xunit;
 
@@ -53,6 +54,15 @@ namespace Pruebas
 
             trama.PrepararPreguntaAceptaLibro(new string('a', 25001));
             Assert.Equal(0, trama.Length);
+
+            // Un error de lectura no es el final del fichero
+            Assert.Throws<IOException>(() => trama.PrepaparTrozoDefichero(new LectorRoto()));
+        }
+
+        class LectorRoto : BinaryReader
+        {
+            public LectorRoto() : base(new MemoryStream()) { }
+            public override int Read(byte[] buffer, int index, int count) { throw new IOException(); }
         }
     }
 }

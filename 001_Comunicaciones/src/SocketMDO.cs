@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Net;
@@ -59,6 +60,9 @@ namespace Comunicaciones
         // una vez se ha decidido terminar
         const int SleepTime = 500;  // 0.5 Segundos
 
+        // Tiempo máximo de espera de una respuesta del otro extremo
+        const int TiempoRespuesta = 10000;  // 10 Segundos
+
         
 
         private TEstado m_EstadoActual;
@@ -94,6 +98,8 @@ namespace Comunicaciones
         // Tamaño del buffer
         const int TamBuffer = 25006;
         TramaInputMDO m_TramaInout = new TramaInputMDO();
+        TramaInputMDO m_TramaRespuesta = null;
+        ConcurrentQueue<TramaInputMDO> m_TramasLeidas = new ConcurrentQueue<TramaInputMDO>();
         byte[] m_BufferInput = new byte[TamBuffer];
         AsyncCallback m_BytesLeidosCallback;
         int m_NumBytesLeidos;
@@ -195,7 +201,12 @@ namespace Comunicaciones
             m_EstadoActual = TEstado.Desconectado;
 
             /* Lanzar el thread */
-            bgWorker.RunWorkerAsync();
+            // A worker that has not ended yet after a Parar goes on as the worker; one that has
+            // ended is started again by bgWorkerCompleted.
+            if (!bgWorker.IsBusy)
+            {
+                bgWorker.RunWorkerAsync();
+            }
         }
 
         private void Parar()
@@ -244,6 +255,15 @@ namespace Comunicaciones
             CerrarSockets(Mask_SocketsAll);
         }
 
+        private void bgWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            // The socket was switched on again while the worker was ending
+            if (m_SocketActivo && e.Error == null)
+            {
+                bgWorker.RunWorkerAsync();
+            }
+        }
+
 
         /// <summary>
         /// Función que procesa las notificaciones recibidas desde el thread
@@ -276,9 +296,10 @@ namespace Comunicaciones
                     }
                 case TNotificaciones.TramaDisponible:
                     {
-                        // Handlers get the shared parser object, so they must read the frame
-                        // before further received bytes overwrite it.
-                        if (OnTramaLeida != null) OnTramaLeida(this, m_TramaInout);
+                        // Each notification takes its own frame, in the order they were read.
+                        TramaInputMDO tramaLeida;
+                        m_TramasLeidas.TryDequeue(out tramaLeida);
+                        if (OnTramaLeida != null) OnTramaLeida(this, tramaLeida);
                         break;
                     }
                 case TNotificaciones.EnvioCompletado:
@@ -370,7 +391,16 @@ namespace Comunicaciones
                 CerrarSockets(Mask_UDPClient);
 
                 m_TCPClient = new TcpClient();
-                m_TCPClient.Connect(m_remoteEP.Address, m_PuertoTCP);
+                try
+                {
+                    m_TCPClient.Connect(m_remoteEP.Address, m_PuertoTCP);
+                }
+                catch (SocketException)
+                {
+                    // Nobody accepts at the sender: back to waiting for a broadcast
+                    DesconectarDeRemoto();
+                    return;
+                }
                 m_TCPSocket = m_TCPClient.Client;
             }
             m_TCPSocket.BeginReceive(m_BufferInput, 0, TamBuffer, SocketFlags.None, m_BytesLeidosCallback, this);
@@ -389,9 +419,17 @@ namespace Comunicaciones
 
             if (m_bModoServidor)
             {
-                if (m_SocketUDP != null)
+                // A connection arriving meanwhile closes the UDP socket on another thread
+                UdpClient socketUDP = m_SocketUDP;
+                if (socketUDP != null)
                 {
-                    m_SocketUDP.Send(m_AddressBytes, m_AddressBytes.Length);  // Enviar por BroadCast la dirección local
+                    try
+                    {
+                        socketUDP.Send(m_AddressBytes, m_AddressBytes.Length);  // Enviar por BroadCast la dirección local
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                    }
                 }
                 // The server rebroadcasts its address every SleepTime until a client connects or
                 // the wait is released.
@@ -431,18 +469,28 @@ namespace Comunicaciones
                             // are not sent to the UI.
                             if (m_TramaInout.Id == TramaMDO.TIdTrama.Respuesta)
                             {
+                                m_TramaRespuesta = m_TramaInout;
                                 m_RespuestaDisponible.Set();
                             }
                             else if (m_TramaInout.Id == TramaMDO.TIdTrama.EnvioCancelado)
                             {
                                 // Cancellation only raises a flag, which ProcesarEnvio is expected
-                                // to check while it sends.
-                                m_EnvioARealizar.EnvioCancelado = true;
+                                // to check while it sends. With no send under way there is nothing
+                                // to cancel.
+                                Envio envio = m_EnvioARealizar;
+                                if (envio != null)
+                                {
+                                    envio.EnvioCancelado = true;
+                                }
                             }
                             else
                             {
+                                m_TramasLeidas.Enqueue(m_TramaInout);
                                 Notificar(TNotificaciones.TramaDisponible);
                             }
+                            // The next bytes go to a new parser, so each frame read keeps its own
+                            // object.
+                            m_TramaInout = new TramaInputMDO();
                         }
                     }
 
@@ -458,12 +506,31 @@ namespace Comunicaciones
         }
         private void TratarEstadoConectado()
         {
-            if (m_EnvioARealizar != null)
+            Envio envio = m_EnvioARealizar;
+            if (envio != null)
             {
                 // The send runs on the worker thread, so the UI stays responsive while large books
                 // are sent.
-                m_EnvioARealizar.ProcesarEnvio(this);
-                m_EnvioARealizar = null;
+                try
+                {
+                    envio.ProcesarEnvio(this);
+                }
+                catch (Exception)
+                {
+                    // A send that fails (a file that can't be read, a lost connection) ends as a
+                    // cancelled one, and the worker goes on.
+                    TramaOutputMDO tramaCancelar = new TramaOutputMDO();
+                    tramaCancelar.PrepaparCancelar();
+                    try
+                    {
+                        Enviar(tramaCancelar);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+                // A send queued while this one ran stays queued.
+                Interlocked.CompareExchange(ref m_EnvioARealizar, null, envio);
                 Notificar(TNotificaciones.EnvioCompletado);
             }
             else
@@ -520,6 +587,8 @@ namespace Comunicaciones
 
             m_EstadoActual = TEstado.Desconectado;
             m_WaitForEvent.Set();
+            // A thread waiting for a response wakes with none
+            m_RespuestaDisponible.Set();
         }
 
 
@@ -553,19 +622,19 @@ namespace Comunicaciones
 
             if (m_EstadoActual == TEstado.Conectado && tramaOutput.Length > 0)
             {
+                m_TramaRespuesta = null;
+                m_RespuestaDisponible.Reset();
                 m_TCPSocket.Send(tramaOutput.Buffer, tramaOutput.Length, SocketFlags.None);
 
-                // Waits with no timeout; if the peer never sends a Respuesta frame, the calling
-                // thread blocks.
-                bResult = m_RespuestaDisponible.WaitOne();
-
-                
+                // Waits up to TiempoRespuesta; a disconnection ends the wait with no response.
+                m_RespuestaDisponible.WaitOne(TiempoRespuesta);
+                bResult = (m_TramaRespuesta != null);
             }
 
             if (bResult)
             {
-                // Returns the shared parser, which the next received frame overwrites.
-                tramaInput = m_TramaInout;
+                // The response frame read, which later frames do not overwrite.
+                tramaInput = m_TramaRespuesta;
             }
             else
             {

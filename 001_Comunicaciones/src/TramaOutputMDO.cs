@@ -151,7 +151,7 @@ namespace Comunicaciones
             try
             {
                 // Reads at most TamBuffer bytes, the largest payload the parser accepts; 0 means
-                // end of file.
+                // end of file. A read error is passed on to the sender: it is not the end of file.
                 m_TamDatos = bReader.Read(m_Buffer, TamCabecera, TamBuffer);
                 if (m_TamDatos > 0)
                 {
@@ -169,6 +169,7 @@ namespace Comunicaciones
             {
                 bRes = false;
                 m_TamDatos = -TamCabecera;
+                throw;
             }
 
             return bRes;

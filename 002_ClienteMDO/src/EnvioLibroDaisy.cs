@@ -137,23 +137,28 @@ namespace ClienteMDO
 
             // Progress example: 5,000 of 20,000 bytes sent gives 25. A percent frame goes out only
             // when the whole-number percentage changes.
-            while (m_TramaOutput.PrepaparTrozoDefichero(b) && !m_EnvioCancelado)
+            try
             {
-                m_SocketOutput.EnviarTrama(m_TramaOutput);
-                
-                m_TamEnviado += m_TramaOutput.DataLength;
-
-                m_PorcientoActual = (int)((float)m_TamEnviado / (float)m_TamCarpeta * 100);
-                if(m_PorcientoActual != m_PorcientoNotificado)
+                while (m_TramaOutput.PrepaparTrozoDefichero(b) && !m_EnvioCancelado)
                 {
-                    m_TramaOutput.PrepararPorcientoCompletado(m_PorcientoActual);
                     m_SocketOutput.EnviarTrama(m_TramaOutput);
-                    m_PorcientoNotificado = m_PorcientoActual;
-                    m_SocketOutput.NotificarPorcentaje();
+                
+                    m_TamEnviado += m_TramaOutput.DataLength;
+
+                    m_PorcientoActual = (int)((float)m_TamEnviado / (float)m_TamCarpeta * 100);
+                    if(m_PorcientoActual != m_PorcientoNotificado)
+                    {
+                        m_TramaOutput.PrepararPorcientoCompletado(m_PorcientoActual);
+                        m_SocketOutput.EnviarTrama(m_TramaOutput);
+                        m_PorcientoNotificado = m_PorcientoActual;
+                        m_SocketOutput.NotificarPorcentaje();
+                    }
                 }
             }
-
-            b.Close();
+            finally
+            {
+                b.Close();
+            }
 
             // The exit-file frame follows even when the loop stopped on cancellation.
             m_TramaOutput.PrepaparSalirDeFichero();
@@ -211,7 +216,7 @@ namespace ClienteMDO
         private string  CodificarNombre(string Nombre)
         {
             StringBuilder s;
-            string UTF8 = Encoding.UTF8.GetString(Encoding.Default.GetBytes(Nombre.ToLower()));
+            string UTF8 = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(Nombre.ToLower()));
             int Longitud = UTF8.Length;
 
             s = new StringBuilder(Longitud * 2);
@@ -234,7 +239,7 @@ namespace ClienteMDO
 
         /// <summary>
         /// Asks the player whether the book exists and whether it fits. It returns 0 if the user
-        /// declines replacement or there is no room, and 1 to go on.
+        /// declines replacement, there is no room or the player does not answer, and 1 to go on.
         /// </summary>
         public override int PrepararEnvio(SocketMDO comunicaciones)
         {
@@ -255,14 +260,14 @@ namespace ClienteMDO
 
                 m_TramaOutput.PrepararPreguntaEspacioDisponible((int)m_TamCarpeta);
                 b = m_SocketOutput.EnviarTramaYEsperar(m_TramaOutput, out m_TramaInput);
-                if (((TramaMDO)m_TramaInput).CodigoRespuesta == TramaMDO.TRespuesra.RESP_NOHAYESPACIO)
+                if (b && ((TramaMDO)m_TramaInput).CodigoRespuesta == TramaMDO.TRespuesra.RESP_NOHAYESPACIO)
                 {
                     MessageBox.Show("No hay espacio suficiente para copiar el libro.", "Atención", MessageBoxButtons.OK);
                     return 0;
                 }
             }
 
-            return 1;
+            return b ? 1 : 0;
         }
  
         /// <summary>

@@ -113,7 +113,7 @@ namespace ClienteMDO
 
         protected override bool ProcesarFinNodo()
         {
-            if (string.Compare(m_Reader.Name, "navpoint", true) == 0)
+            if (string.Compare(m_Reader.Name, "navpoint", true) == 0 || string.Compare(m_Reader.Name, "pageTarget", true) == 0)
             {
                 m_NodoActual = null;
                 return true;
@@ -176,10 +176,12 @@ namespace ClienteMDO
             NP.Clase = m_Reader.GetAttribute("type");
 
             // playOrder is 1-based, so playOrder 5 gives position 4. int.Parse throws if the
-            // attribute is missing or not a number. Pages are inserted at that position, while
-            // sections are appended in document order.
+            // attribute is missing or not a number. Pages are inserted before the first node with
+            // a later position, while sections are appended in document order.
             NP.Posicion = int.Parse(m_Reader.GetAttribute("playOrder")) - 1;
-            m_ListaNodosNavegacion.Insert(NP.Posicion, NP);
+            int i = 0;
+            while (i < m_ListaNodosNavegacion.Count && m_ListaNodosNavegacion[i].Posicion < NP.Posicion) i++;
+            m_ListaNodosNavegacion.Insert(i, NP);
 
             m_NodoActual = NP;
         }

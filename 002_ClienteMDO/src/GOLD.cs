@@ -423,16 +423,18 @@ namespace ClienteMDO
 
 		public void GuardarMarcas(TablaNodosDaisy tablaMarcas)
 		{
-			StreamWriter srFichero = new StreamWriter(m_CarpetaMarcas + @"\" + m_FicheroMarcas);
-			srFichero.WriteLine("<marcas>");
-			foreach(NodoMarca unNodoMarca in tablaMarcas.ListaNodos)
+			using (StreamWriter srFichero = new StreamWriter(m_CarpetaMarcas + @"\" + m_FicheroMarcas))
 			{
-				// On save, each mark is written from Destino.Id. On load, the decoded text goes
-				// into Id.
-				srFichero.WriteLine(XMLNodoMarcaStart + CodificarCadena(unNodoMarca.Destino.Id) + XMLNodoMarcaEnd);
+				srFichero.WriteLine("<marcas>");
+				foreach(NodoMarca unNodoMarca in tablaMarcas.ListaNodos)
+				{
+					// On save, each mark is written from Destino.Id. On load, the decoded text goes
+					// into Id.
+					srFichero.WriteLine(XMLNodoMarcaStart + CodificarCadena(unNodoMarca.Destino.Id) + XMLNodoMarcaEnd);
+				}
+				srFichero.WriteLine("</marcas>");
+				srFichero.Close();
 			}
-			srFichero.WriteLine("</marcas>");
-			srFichero.Close();
 		}
 
 		public void GuardarPosicion(NodoAudio posicion)
@@ -598,29 +600,34 @@ namespace ClienteMDO
 			//*********************************************
 			// Enviamos el fichero por trozos
 			//*********************************************
-			while(m_TramaOutput.PrepaparTrozoDefichero(rdLectorFichero) && !m_EnvioCancelado)
+			try
 			{
-				m_SocketOutput.EnviarTrama(m_TramaOutput);
-
-				// Sólo notificamos de los trozos enviados
-				m_TamEnviado += m_TramaOutput.DataLength;
-				// Percentage of bytes sent against the whole file; 4,096 of 10,000 bytes gives 40.
-				// It is recomputed after every chunk but only sent when it differs from the last
-				// one notified.
-				m_PorcientoActual = (int)((m_TamEnviado/m_TamCarpeta)*100);
-				if (m_PorcientoActual != m_PorcientoNotificado)
+				while(m_TramaOutput.PrepaparTrozoDefichero(rdLectorFichero) && !m_EnvioCancelado)
 				{
-					m_TramaOutput.PrepararPorcientoCompletado(m_PorcientoActual);
 					m_SocketOutput.EnviarTrama(m_TramaOutput);
-					m_PorcientoNotificado = m_PorcientoActual;
-					m_SocketOutput.NotificarPorcentaje();
+
+					// Sólo notificamos de los trozos enviados
+					m_TamEnviado += m_TramaOutput.DataLength;
+					// Percentage of bytes sent against the whole file; 4,096 of 10,000 bytes gives 40.
+					// It is recomputed after every chunk but only sent when it differs from the last
+					// one notified.
+					m_PorcientoActual = (int)((m_TamEnviado/m_TamCarpeta)*100);
+					if (m_PorcientoActual != m_PorcientoNotificado)
+					{
+						m_TramaOutput.PrepararPorcientoCompletado(m_PorcientoActual);
+						m_SocketOutput.EnviarTrama(m_TramaOutput);
+						m_PorcientoNotificado = m_PorcientoActual;
+						m_SocketOutput.NotificarPorcentaje();
+					}
 				}
 			}
-
 			//*********************************************
 			// Liberamos los recursos y se cierra el fichero
 			//*********************************************
-			rdLectorFichero.Close();
+			finally
+			{
+				rdLectorFichero.Close();
+			}
 			m_TramaOutput.PrepaparSalirDeFichero();
 			m_SocketOutput.EnviarTrama(m_TramaOutput);
 
@@ -669,9 +676,9 @@ namespace ClienteMDO
 				// A zip book is checked with 2.6 times its size; a 100,000,000-byte file requests
 				// 260,000,000 bytes. The int cast limits the requested figure to the int range.
 				hayEspacio = m_SocketOutput.EnviarTramaYEsperar(m_TramaOutput, out m_TramaInput);
-				// Only an explicit RESP_NOHAYESPACIO reply stops the send. Any other reply code lets it
-				// go ahead and returns 1.
-				if (((TramaMDO)m_TramaInput).CodigoRespuesta == TramaMDO.TRespuesra.RESP_NOHAYESPACIO)
+				// No answer, or an explicit RESP_NOHAYESPACIO reply, stops the send. Any other reply
+				// code lets it go ahead and returns 1.
+				if (hayEspacio && ((TramaMDO)m_TramaInput).CodigoRespuesta == TramaMDO.TRespuesra.RESP_NOHAYESPACIO)
 				{
 					System.Windows.Forms.MessageBox.Show("No hay espacio suficiente para copiar el libro.", "Atención",  System.Windows.Forms.MessageBoxButtons.OK);
 
@@ -679,7 +686,7 @@ namespace ClienteMDO
 				}
 			}
 
-			return 1;
+			return hayEspacio ? 1 : 0;
 		}
 
 

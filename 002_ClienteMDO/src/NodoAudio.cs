@@ -335,8 +335,15 @@ namespace ClienteMDO
                         {
                             Estado = TEstadoParser.E_NUM_PUNTO_FRACION_MIN;
                         }
+                        else
+                        {
+                            return TRes.RES_INVALIDARG;
+                        }
                         break;
 
+                    // Nothing may follow a complete unit
+                    default:
+                        return TRes.RES_INVALIDARG;
                 }
 
             }
