@@ -167,7 +167,6 @@ namespace Comunicaciones
             }
             catch (Exception)
             {
-                bRes = false;
                 m_TamDatos = -TamCabecera;
                 throw;
             }
