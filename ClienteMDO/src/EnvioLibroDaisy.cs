@@ -145,7 +145,7 @@ namespace ClienteMDO
                 
                     m_TamEnviado += m_TramaOutput.DataLength;
 
-                    m_PorcientoActual = (int)((float)m_TamEnviado / (float)m_TamCarpeta * 100);
+                    m_PorcientoActual = (int)(m_TamEnviado / m_TamCarpeta * 100);
                     if(m_PorcientoActual != m_PorcientoNotificado)
                     {
                         m_TramaOutput.PrepararPorcientoCompletado(m_PorcientoActual);
@@ -250,7 +250,7 @@ namespace ClienteMDO
             if(b)
             {
 
-                if(((TramaMDO)m_TramaInput).CodigoRespuesta == TramaMDO.TRespuesra.RESP_EXISTELIBRO)
+                if(m_TramaInput.CodigoRespuesta == TramaMDO.TRespuesra.RESP_EXISTELIBRO)
                 {
                     if(MessageBox.Show("El libro ya existe\n¿Desea reemlazarlo", "Atención", MessageBoxButtons.YesNo) == DialogResult.No)
                     {
@@ -260,7 +260,7 @@ namespace ClienteMDO
 
                 m_TramaOutput.PrepararPreguntaEspacioDisponible((int)m_TamCarpeta);
                 b = m_SocketOutput.EnviarTramaYEsperar(m_TramaOutput, out m_TramaInput);
-                if (b && ((TramaMDO)m_TramaInput).CodigoRespuesta == TramaMDO.TRespuesra.RESP_NOHAYESPACIO)
+                if (b && m_TramaInput.CodigoRespuesta == TramaMDO.TRespuesra.RESP_NOHAYESPACIO)
                 {
                     MessageBox.Show("No hay espacio suficiente para copiar el libro.", "Atención", MessageBoxButtons.OK);
                     return 0;

@@ -249,8 +249,7 @@ namespace ClienteMDO
 					}
 					else if (unLibro is FileInfo)
 					{
-						FileInfo fi = (FileInfo)unLibro;
-						lbListaLibros.Items.Add(fi);
+						lbListaLibros.Items.Add(unLibro);
 					}
 				}
 			}
@@ -664,9 +663,7 @@ namespace ClienteMDO
 		public override int PrepararEnvio(SocketMDO comunicaciones)
 		{
 			m_SocketOutput = comunicaciones;
-			bool hayEspacio = false;
-
-			hayEspacio = true;
+			bool hayEspacio = true;
 			if (hayEspacio)
 			{
 				//**************************************************************
@@ -678,7 +675,7 @@ namespace ClienteMDO
 				hayEspacio = m_SocketOutput.EnviarTramaYEsperar(m_TramaOutput, out m_TramaInput);
 				// No answer, or an explicit RESP_NOHAYESPACIO reply, stops the send. Any other reply
 				// code lets it go ahead and returns 1.
-				if (hayEspacio && ((TramaMDO)m_TramaInput).CodigoRespuesta == TramaMDO.TRespuesra.RESP_NOHAYESPACIO)
+				if (hayEspacio && m_TramaInput.CodigoRespuesta == TramaMDO.TRespuesra.RESP_NOHAYESPACIO)
 				{
 					System.Windows.Forms.MessageBox.Show("No hay espacio suficiente para copiar el libro.", "Atención",  System.Windows.Forms.MessageBoxButtons.OK);
 

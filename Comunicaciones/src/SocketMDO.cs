@@ -605,15 +605,12 @@ namespace Comunicaciones
         /// </summary>
         public bool EnviarTrama(TramaOutputMDO tramaOutput)
         {
-            bool bResult = false;
-
             if (m_EstadoActual == TEstado.Conectado && tramaOutput.Length > 0)
             {
                 m_TCPSocket.Send(tramaOutput.Buffer, tramaOutput.Length, SocketFlags.None);
             }
 
-            return bResult;
-            
+            return false;
         }
 
         public bool EnviarTramaYEsperar(TramaOutputMDO tramaOutput, out TramaInputMDO tramaInput)

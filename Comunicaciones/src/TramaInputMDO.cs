@@ -136,8 +136,7 @@ namespace Comunicaciones
         {
             get
             {
-                TIdTrama idRes = (TIdTrama)m_Buffer[0];
-                return idRes;
+                return (TIdTrama)m_Buffer[0];
             }
         }
     }

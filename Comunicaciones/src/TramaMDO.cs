@@ -78,8 +78,7 @@ namespace Comunicaciones
             {
                 // Reads the first four payload bytes big-endian; e.g. bytes 00 00 01 2C give 300.
                 // Only meaningful for frames whose payload is at least four bytes.
-                int i = m_Buffer[3] << 24 | m_Buffer[4] << 16 | m_Buffer[5] << 8 | m_Buffer[6];
-                return i;
+                return m_Buffer[3] << 24 | m_Buffer[4] << 16 | m_Buffer[5] << 8 | m_Buffer[6];
             }
         }
 
@@ -89,8 +88,7 @@ namespace Comunicaciones
             {
                 // Same big-endian read as intData, cast to the response enum without checking that
                 // the value is one of its members.
-                TRespuesra trespuesta = (TRespuesra)(m_Buffer[3] << 24 | m_Buffer[4] << 16 | m_Buffer[5] << 8 | m_Buffer[6]);
-                return trespuesta;
+                return (TRespuesra)(m_Buffer[3] << 24 | m_Buffer[4] << 16 | m_Buffer[5] << 8 | m_Buffer[6]);
             }
         }
 

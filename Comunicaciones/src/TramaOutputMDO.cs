@@ -38,8 +38,8 @@ namespace Comunicaciones
             {
                 m_TamDatos = 0;
                 m_Buffer[0] = (byte)TIdTrama.EnvioCompletado;
-                m_Buffer[1] = (byte) 0;
-                m_Buffer[2] = (byte) 0;
+                m_Buffer[1] = 0;
+                m_Buffer[2] = 0;
             }
             catch (Exception)
             {
@@ -55,8 +55,8 @@ namespace Comunicaciones
                 // intData.
                 m_TamDatos = 4;
                 m_Buffer[0] = (byte)TIdTrama.EspacioDisponible;
-                m_Buffer[1] = (byte)0;
-                m_Buffer[2] = (byte)4;
+                m_Buffer[1] = 0;
+                m_Buffer[2] = 4;
                 m_Buffer[3] = (byte)((TamCarpeta >> 24) & 0xff);
                 m_Buffer[4] = (byte)((TamCarpeta >> 16) & 0xff);
                 m_Buffer[5] = (byte)((TamCarpeta >> 8) & 0xff);
@@ -103,8 +103,8 @@ namespace Comunicaciones
             {
                 m_TamDatos = 0;
                 m_Buffer[0] = (byte)TIdTrama.SalirDeCarpeta;
-                m_Buffer[1] = (byte)0;
-                m_Buffer[2] = (byte)0;
+                m_Buffer[1] = 0;
+                m_Buffer[2] = 0;
             }
             catch (Exception)
             {
@@ -135,8 +135,8 @@ namespace Comunicaciones
             {
                 m_TamDatos = 0;
                 m_Buffer[0] = (byte)TIdTrama.SalirDeFichero;
-                m_Buffer[1] = (byte)0;
-                m_Buffer[2] = (byte)0;
+                m_Buffer[1] = 0;
+                m_Buffer[2] = 0;
             }
             catch (Exception)
             {
@@ -184,8 +184,8 @@ namespace Comunicaciones
             {
                 m_TamDatos = 2;
                 m_Buffer[0] = (byte)TIdTrama.Respuesta;
-                m_Buffer[1] = (byte)0;
-                m_Buffer[2] = (byte)2;
+                m_Buffer[1] = 0;
+                m_Buffer[2] = 2;
                 m_Buffer[3] = (byte)(((int)codigo >> 8) & 0xff);
                 m_Buffer[4] = (byte)(((int)codigo >> 0) & 0xff);
             }
@@ -201,8 +201,8 @@ namespace Comunicaciones
             {
                 m_TamDatos = 1;
                 m_Buffer[0] = (byte)TIdTrama.PorCientoCompletado;
-                m_Buffer[1] = (byte)0;
-                m_Buffer[2] = (byte)1;
+                m_Buffer[1] = 0;
+                m_Buffer[2] = 1;
                 // Only the low byte is sent, so values are meant to stay within 0 to 255, e.g. 0
                 // to 100.
                 m_Buffer[3] = (byte)(PorCiento & 0xff);
@@ -219,8 +219,8 @@ namespace Comunicaciones
             {
                 m_TamDatos = 0;
                 m_Buffer[0] = (byte)TIdTrama.EnvioCancelado;
-                m_Buffer[1] = (byte)0;
-                m_Buffer[2] = (byte)0;
+                m_Buffer[1] = 0;
+                m_Buffer[2] = 0;
             }
             catch (Exception)
             {
