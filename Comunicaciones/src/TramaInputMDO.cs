@@ -30,7 +30,7 @@ namespace Comunicaciones
         {
             // Byte 0 (PrimerComando) and anything at or above UltimoComando put the parser in
             // Error, which ProcesarByte never leaves.
-            if (byteLeido > 0 && byteLeido < (byte)TIdTrama.UltimoComando)
+            if (byteLeido > (byte)TIdTrama.PrimerComando && byteLeido < (byte)TIdTrama.UltimoComando)
             {
                 m_Buffer[0] = byteLeido;
                 m_EstadoActual = TEstadosParser.EsperandoSizeHi;
