@@ -97,7 +97,7 @@ namespace Comunicaciones
 
         // Tamaño del buffer
         const int TamBuffer = 25006;
-        TramaInputMDO m_TramaInout = new TramaInputMDO();
+        TramaInputMDO m_TramaInput = new TramaInputMDO();
         TramaInputMDO m_TramaRespuesta = null;
         ConcurrentQueue<TramaInputMDO> m_TramasLeidas = new ConcurrentQueue<TramaInputMDO>();
         byte[] m_BufferInput = new byte[TamBuffer];
@@ -461,18 +461,18 @@ namespace Comunicaciones
 
                     for (i = 0; i < m_NumBytesLeidos; i++)
                     {
-                        m_TramaInout.ProcesarByte(m_BufferInput[i]);
-                        if (m_TramaInout.TramaCompleta)
+                        m_TramaInput.ProcesarByte(m_BufferInput[i]);
+                        if (m_TramaInput.TramaCompleta)
                         {
 
                             // Responses are taken by a thread blocked in EnviarTramaYEsperar and
                             // are not sent to the UI.
-                            if (m_TramaInout.Id == TramaMDO.TIdTrama.Respuesta)
+                            if (m_TramaInput.Id == TramaMDO.TIdTrama.Respuesta)
                             {
-                                m_TramaRespuesta = m_TramaInout;
+                                m_TramaRespuesta = m_TramaInput;
                                 m_RespuestaDisponible.Set();
                             }
-                            else if (m_TramaInout.Id == TramaMDO.TIdTrama.EnvioCancelado)
+                            else if (m_TramaInput.Id == TramaMDO.TIdTrama.EnvioCancelado)
                             {
                                 // Cancellation only raises a flag, which ProcesarEnvio is expected
                                 // to check while it sends. With no send under way there is nothing
@@ -485,12 +485,12 @@ namespace Comunicaciones
                             }
                             else
                             {
-                                m_TramasLeidas.Enqueue(m_TramaInout);
+                                m_TramasLeidas.Enqueue(m_TramaInput);
                                 Notificar(TNotificaciones.TramaDisponible);
                             }
                             // The next bytes go to a new parser, so each frame read keeps its own
                             // object.
-                            m_TramaInout = new TramaInputMDO();
+                            m_TramaInput = new TramaInputMDO();
                         }
                     }
 
