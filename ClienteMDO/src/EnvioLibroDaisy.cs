@@ -216,20 +216,20 @@ namespace ClienteMDO
         private string  CodificarNombre(string Nombre)
         {
             StringBuilder s;
-            string UTF8 = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(Nombre.ToLower()));
-            int Longitud = UTF8.Length;
+            string Minusculas = Nombre.ToLower();
+            int Longitud = Minusculas.Length;
 
             s = new StringBuilder(Longitud * 2);
 
             for (int i = 0; i < Longitud; i++)
             {
-                if(char.IsLetterOrDigit(UTF8[i]))
+                if(char.IsLetterOrDigit(Minusculas[i]))
                 {
-                    s.Append(UTF8[i]);
+                    s.Append(Minusculas[i]);
                     continue;
                 }
 
-                byte b = (byte)UTF8[i];
+                byte b = (byte)Minusculas[i];
                 s.Append(Codificar((byte)(b >>  4)));
                 s.Append(Codificar((byte)(b & 0xF)));
             }            
