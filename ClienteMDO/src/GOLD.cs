@@ -432,7 +432,6 @@ namespace ClienteMDO
 					srFichero.WriteLine(XMLNodoMarcaStart + CodificarCadena(unNodoMarca.Destino.Id) + XMLNodoMarcaEnd);
 				}
 				srFichero.WriteLine("</marcas>");
-				srFichero.Close();
 			}
 		}
 
